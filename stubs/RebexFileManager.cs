@@ -171,12 +171,15 @@ namespace RebexFileManager
             client.Config.EncryptionMode = !isSecure ? FtpEncryptionMode.None : settings.SslType == SslType.Explicit ? FtpEncryptionMode.Explicit : FtpEncryptionMode.Auto;
             client.Config.ValidateAnyCertificate = true;
             client.Config.SelfConnectMode = FtpSelfConnectMode.Never;
-            client.LegacyLogger = (level, line) =>
+            client.LegacyLogger = (level, entry) =>
             {
-                if (line.StartsWith(CommandPrefix, StringComparison.Ordinal))
-                    OnCommandSent(line.Substring(CommandPrefix.Length));
-                else if (line.StartsWith(ResponsePrefix, StringComparison.Ordinal))
-                    OnResponseRead(ElapsedTime.Replace(line.Substring(ResponsePrefix.Length), string.Empty));
+                foreach (string line in entry.Split('\n')) // one entry holds every line of a reply
+                {
+                    if (line.StartsWith(CommandPrefix, StringComparison.Ordinal))
+                        OnCommandSent(line.Substring(CommandPrefix.Length));
+                    else if (line.StartsWith(ResponsePrefix, StringComparison.Ordinal))
+                        OnResponseRead(ElapsedTime.Replace(line.Substring(ResponsePrefix.Length), string.Empty));
+                }
             };
 
             try
