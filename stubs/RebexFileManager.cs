@@ -67,7 +67,7 @@ namespace RebexFileManager
             bool connected = Run(() => Connect(settings));
             if (ConnectionStatus == ConnectionStatus.Connecting)
                 ConnectionStatus = connected ? ConnectionStatus.Connected : ConnectionStatus.Disconnected;
-            return connected && ConnectionStatus == ConnectionStatus.Connected;
+            return ConnectionStatus == ConnectionStatus.Connected;
         }
 
         public string[] GetDirectoryListing()
