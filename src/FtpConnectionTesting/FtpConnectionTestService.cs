@@ -492,17 +492,17 @@ namespace FtpConnectionTesting
         /// <returns>True, if the command or response is to be shown; otherwise - false</returns>
         private static bool ShouldDisplay(string text)
         {
-            return !(!text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(342))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(352))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(362))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(372))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(382))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(392))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(402))
-                    && !text.Contains(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(412))
-                    && !text.StartsWith(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(422), System.StringComparison.CurrentCultureIgnoreCase)
-                    && !text.StartsWith(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(434), System.StringComparison.CurrentCultureIgnoreCase))
-                   || text.StartsWith(No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(446), System.StringComparison.CurrentCultureIgnoreCase);
+            return !(!text.Contains(Resources2.LogFilterStrings.Get(342))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(352))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(362))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(372))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(382))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(392))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(402))
+                    && !text.Contains(Resources2.LogFilterStrings.Get(412))
+                    && !text.StartsWith(Resources2.LogFilterStrings.Get(422), System.StringComparison.CurrentCultureIgnoreCase)
+                    && !text.StartsWith(Resources2.LogFilterStrings.Get(434), System.StringComparison.CurrentCultureIgnoreCase))
+                   || text.StartsWith(Resources2.LogFilterStrings.Get(446), System.StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>
@@ -533,11 +533,11 @@ namespace FtpConnectionTesting
                     {
                         case TransferEngine.FileManager.Settings.SslType.Auto:
 
-                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText10(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
+                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText10(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
                             break;
                         default:
 
-                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, No4nY4xlb5i5Hni3ay.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText11(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
+                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText11(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
 
                             break;
                     }

@@ -7,7 +7,6 @@ namespace Resources2
 	using System.Globalization;
 	using System.Resources;
 	using System.Runtime.CompilerServices;
-	using No4nY4xlb5i5Hni3ay;
 
 	/// <summary>
 	///   A strongly-typed resource class, for looking up localized strings, etc.

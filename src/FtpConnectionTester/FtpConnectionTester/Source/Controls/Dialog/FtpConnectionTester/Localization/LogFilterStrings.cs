@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace No4nY4xlb5i5Hni3ay
+namespace Resources2
 {
     /// <summary>
     /// The fixed strings of the connection tester, keyed by their offsets: the words and prefixes that mark
