@@ -184,7 +184,7 @@ namespace FtpConnectionTesting
             if (isCanceled)
                 return false;
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText18())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.CannotConnect())));
 
             if (isModeSwitched)
             {
@@ -216,7 +216,7 @@ namespace FtpConnectionTesting
 
             if (!OpenAuthorization())
             {
-                OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText13())));
+                OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.AuthorizationFailed())));
 
                 if (isModeSwitched)
                 {
@@ -232,9 +232,9 @@ namespace FtpConnectionTesting
                 return TestSettingConnection();
             }
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Success, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText14())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Success, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.AuthorizationSucceeded())));
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Success, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText19())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Success, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.TestSucceeded())));
 
             OnTestConnectionCompleted(new FtpConnectionTester.TestConnectionCompletedEventArgs(true));
             return true;
@@ -246,11 +246,11 @@ namespace FtpConnectionTesting
         /// <returns>Opens FTP authorization</returns>
         private bool OpenAuthorization()
         {
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText21())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.Authorizing())));
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText20())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ReadingListing())));
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, connectionSettings.Mode == TransferEngine.FileManager.Settings.FtpMode.Passive ? string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText16()) : string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText15())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, connectionSettings.Mode == TransferEngine.FileManager.Settings.FtpMode.Passive ? string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ModePassive()) : string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ModeActive())));
 
             if (isCanceled)
                 return false;
@@ -277,7 +277,7 @@ namespace FtpConnectionTesting
         /// </summary>
         private void NotifyFtpError()
         {
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText18())));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.CannotConnect())));
             OnTestConnectionCompleted(new FtpConnectionTester.TestConnectionCompletedEventArgs(false));
         }
 
@@ -513,37 +513,37 @@ namespace FtpConnectionTesting
             switch (currentProxyProtocol)
             {
                 case DSUtilities.Controls.ProxyProtocol.None:
-                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText09())));
+                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ProxyNone())));
                     break;
                 case DSUtilities.Controls.ProxyProtocol.Socks4:
-                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText07())));
+                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ProxySocks4())));
                     break;
                 case DSUtilities.Controls.ProxyProtocol.Socks5:
-                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText08())));
+                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.ProxySocks5())));
                     break;
             }
 
             switch (connectionSettings.Protocol)
             {
                 case TransferEngine.FileManager.Settings.TransferProtocol.Ftp:
-                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText02())));
+                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.StatusFtp())));
                     break;
                 case TransferEngine.FileManager.Settings.TransferProtocol.Ftps:
                     switch (connectionSettings.SslType)
                     {
                         case TransferEngine.FileManager.Settings.SslType.Auto:
 
-                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText10(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
+                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.StatusFtps(), Resources2.LocalizedStrings.SslTypeAuto(), Resources2.LocalizedStrings.PortLabel(), connectionSettings.Port)));
                             break;
                         default:
 
-                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.LocalizedText03(), Resources2.LocalizedStrings.LocalizedText11(), Resources2.LocalizedStrings.LocalizedText12(), connectionSettings.Port)));
+                            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LogFilterStrings.Get(458), Resources2.LocalizedStrings.StatusFtps(), Resources2.LocalizedStrings.SslTypeExplicit(), Resources2.LocalizedStrings.PortLabel(), connectionSettings.Port)));
 
                             break;
                     }
                     break;
                 case TransferEngine.FileManager.Settings.TransferProtocol.Sftp:
-                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.LocalizedText04())));
+                    OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Status, string.Format(System.Globalization.CultureInfo.CurrentUICulture, Resources2.LocalizedStrings.StatusSftp())));
                     break;
             }
         }

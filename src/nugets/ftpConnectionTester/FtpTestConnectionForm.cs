@@ -172,13 +172,13 @@ namespace FtpConnectionTester
 
             if (this.IsConnectionSuccessful)
             {
-                this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.LocalizedText06());
+                this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.HeadingSuccess());
                 this.resultIcon.Image = Properties.Resources.GetBitmapSecond();
                 this.resultIcon.BringToFront();
             }
             else
             {
-                this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.LocalizedText05());
+                this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.HeadingFailure());
                 this.resultIcon.Image = Properties.Resources.GetBitmapFirst();
                 ControlPaint.DrawImageDisabled(System.Drawing.Graphics.FromImage(this.picServer.Image), this.picServer.Image, 0, 0, System.Drawing.Color.Transparent);
                 this.resultIcon.BringToFront();
@@ -186,7 +186,7 @@ namespace FtpConnectionTester
             }
 
             this.cancelButton.Focus();
-            this.cancelButton.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.LocalizedText01());
+            this.cancelButton.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.Close());
         }
 
         /// <summary>

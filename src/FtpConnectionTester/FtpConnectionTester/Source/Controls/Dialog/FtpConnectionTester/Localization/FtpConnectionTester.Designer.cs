@@ -66,97 +66,97 @@ namespace Resources2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText01()
+		internal static string Close()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(490), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText02()
+		internal static string StatusFtp()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(504), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText03()
+		internal static string StatusFtps()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(560), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText04()
+		internal static string StatusSftp()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(618), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText05()
+		internal static string HeadingFailure()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(676), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText06()
+		internal static string HeadingSuccess()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(712), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText07()
+		internal static string ProxySocks4()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(756), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText08()
+		internal static string ProxySocks5()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(796), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText09()
+		internal static string ProxyNone()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(836), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText10()
+		internal static string SslTypeAuto()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(872), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText11()
+		internal static string SslTypeExplicit()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(892), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText12()
+		internal static string PortLabel()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(912), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText13()
+		internal static string AuthorizationFailed()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(940), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText14()
+		internal static string AuthorizationSucceeded()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(980), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText15()
+		internal static string ModeActive()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1028), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText16()
+		internal static string ModePassive()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1072), resourceCulture);
 		}
@@ -168,25 +168,25 @@ namespace Resources2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText18()
+		internal static string CannotConnect()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1164), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText19()
+		internal static string TestSucceeded()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1208), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText20()
+		internal static string ReadingListing()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1258), resourceCulture);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string LocalizedText21()
+		internal static string Authorizing()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1302), resourceCulture);
 		}
