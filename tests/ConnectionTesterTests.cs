@@ -121,7 +121,7 @@ namespace FtpConnectionTester.Tests
                 };
 
                 Assert.Null(tester.TestConnection());
-                Assert.Contains(Properties.Resources.GetStringResource(), recorder.Of(MessageType.Error));
+                Assert.Contains(Properties.Resources.GetTestCanceledMessage(), recorder.Of(MessageType.Error));
                 Assert.Empty(recorder.Completions);
                 Assert.Empty(recorder.Of(MessageType.Success));
             }

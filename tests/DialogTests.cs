@@ -49,7 +49,7 @@ namespace FtpConnectionTester.Tests
             FtpTestConnectionForm form = ShowUntil(servers.Settings(TransferProtocol.Ftp, "wrong"), dialog => true);
 
             Assert.False(form.IsConnectionSuccessful);
-            Assert.Contains(Properties.Resources.GetStringResource(), form.messageList.Items.Cast<ListViewItem>().Select(item => item.Text));
+            Assert.Contains(Properties.Resources.GetTestCanceledMessage(), form.messageList.Items.Cast<ListViewItem>().Select(item => item.Text));
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace FtpConnectionTesting
             if (fileManager == null)
                 return;
 
-            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, FtpConnectionTester.Properties.Resources.GetStringResource()));
+            OnMessageArrived(new FtpConnectionTester.MessageArrivedEventArgs(FtpConnectionTester.MessageType.Error, FtpConnectionTester.Properties.Resources.GetTestCanceledMessage()));
             CloseConnection();
         }
 

@@ -173,13 +173,13 @@ namespace FtpConnectionTester
             if (this.IsConnectionSuccessful)
             {
                 this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.HeadingSuccess());
-                this.resultIcon.Image = Properties.Resources.GetBitmapSecond();
+                this.resultIcon.Image = Properties.Resources.GetTestSucceededImage();
                 this.resultIcon.BringToFront();
             }
             else
             {
                 this.lblHeading.Text = string.Format(Thread.CurrentThread.CurrentUICulture, LocalizedStrings.HeadingFailure());
-                this.resultIcon.Image = Properties.Resources.GetBitmapFirst();
+                this.resultIcon.Image = Properties.Resources.GetTestFailedImage();
                 ControlPaint.DrawImageDisabled(System.Drawing.Graphics.FromImage(this.picServer.Image), this.picServer.Image, 0, 0, System.Drawing.Color.Transparent);
                 this.resultIcon.BringToFront();
                 this.picServer.Enabled = false;
@@ -351,14 +351,14 @@ namespace FtpConnectionTester
             // 
             resources.ApplyResources(this.picServer, "picServer");
             this.picServer.BackColor = System.Drawing.Color.Transparent;
-            this.picServer.Image = Properties.Resources.GetBitmapThird();
+            this.picServer.Image = Properties.Resources.GetServerImage();
             this.picServer.Name = "picServer";
             this.picServer.TabStop = false;
             // 
             // picDesktop
             // 
             this.picDesktop.BackColor = System.Drawing.Color.Transparent;
-            this.picDesktop.Image = Properties.Resources.GetBitmapFourth();
+            this.picDesktop.Image = Properties.Resources.GetDesktopImage();
             resources.ApplyResources(this.picDesktop, "picDesktop");
             this.picDesktop.Name = "picDesktop";
             this.picDesktop.TabStop = false;

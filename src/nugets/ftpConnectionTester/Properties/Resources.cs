@@ -13,7 +13,7 @@ namespace FtpConnectionTester.Properties
         /// <summary>
         /// Gets the message shown when the test is canceled.
         /// </summary>
-        internal static string GetStringResource()
+        internal static string GetTestCanceledMessage()
         {
             return resourceManager.GetString("TestCanceled");
         }
@@ -21,7 +21,7 @@ namespace FtpConnectionTester.Properties
         /// <summary>
         /// Gets the icon of a failed test.
         /// </summary>
-        internal static Bitmap GetBitmapFirst()
+        internal static Bitmap GetTestFailedImage()
         {
             return (Bitmap)resourceManager.GetObject("TestFailed");
         }
@@ -29,7 +29,7 @@ namespace FtpConnectionTester.Properties
         /// <summary>
         /// Gets the icon of a successful test.
         /// </summary>
-        internal static Bitmap GetBitmapSecond()
+        internal static Bitmap GetTestSucceededImage()
         {
             return (Bitmap)resourceManager.GetObject("TestSucceeded");
         }
@@ -37,7 +37,7 @@ namespace FtpConnectionTester.Properties
         /// <summary>
         /// Gets the picture of the server.
         /// </summary>
-        internal static Bitmap GetBitmapThird()
+        internal static Bitmap GetServerImage()
         {
             return (Bitmap)resourceManager.GetObject("Server");
         }
@@ -45,7 +45,7 @@ namespace FtpConnectionTester.Properties
         /// <summary>
         /// Gets the picture of the desktop.
         /// </summary>
-        internal static Bitmap GetBitmapFourth()
+        internal static Bitmap GetDesktopImage()
         {
             return (Bitmap)resourceManager.GetObject("Desktop");
         }
