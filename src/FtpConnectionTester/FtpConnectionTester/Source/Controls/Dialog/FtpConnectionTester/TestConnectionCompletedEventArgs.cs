@@ -1,7 +1,6 @@
 namespace FtpConnectionTester
 {
     using System;
-    using System.Runtime.CompilerServices;
 
 
     /// <summary>
@@ -9,7 +8,6 @@ namespace FtpConnectionTester
     /// </summary>
     public class TestConnectionCompletedEventArgs : EventArgs
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal TestConnectionCompletedEventArgs(bool isConnectionSuccessful)
         {
             this.IsConnectionSuccessful = isConnectionSuccessful;
@@ -23,9 +21,7 @@ namespace FtpConnectionTester
         /// </value>
         public bool IsConnectionSuccessful
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set;
         }
     }

@@ -23,7 +23,6 @@ namespace Resources2
 		private static ResourceManager resourceManager;
 		private static CultureInfo resourceCulture;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal LocalizedStrings()
 		{
 		}
@@ -34,7 +33,6 @@ namespace Resources2
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		internal static ResourceManager ResourceManager
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (object.ReferenceEquals(resourceManager, null))
@@ -53,139 +51,116 @@ namespace Resources2
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		internal static CultureInfo Culture
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return resourceCulture;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				resourceCulture = value;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string Close()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(490), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string StatusFtp()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(504), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string StatusFtps()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(560), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string StatusSftp()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(618), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string HeadingFailure()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(676), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string HeadingSuccess()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(712), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ProxySocks4()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(756), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ProxySocks5()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(796), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ProxyNone()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(836), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string SslTypeAuto()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(872), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string SslTypeExplicit()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(892), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string PortLabel()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(912), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string AuthorizationFailed()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(940), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string AuthorizationSucceeded()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(980), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ModeActive()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1028), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ModePassive()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1072), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string LocalizedText17()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1118), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string CannotConnect()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1164), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string TestSucceeded()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1208), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string ReadingListing()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1258), resourceCulture);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string Authorizing()
 		{
 			return ResourceManager.GetString(LogFilterStrings.Get(1302), resourceCulture);
