@@ -75,7 +75,7 @@ namespace FtpConnectionTester
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void frmTestConnection_Load(object sender, EventArgs e)
         {
-            EnableScrollBar();
+            ApplyListViewStyle();
             var thread = new Thread(StartTestConnection) { IsBackground = true, Name = TxtTestConnectionThreadName, CurrentCulture = _uiCulture, CurrentUICulture = _uiCulture };
             thread.Start();
         }
@@ -249,7 +249,7 @@ namespace FtpConnectionTester
         /// <summary>
         /// Applies the window theme to the list view and enables its double buffering.
         /// </summary>
-        private void EnableScrollBar()
+        private void ApplyListViewStyle()
         {
             // LVM_SETEXTENDEDLISTVIEWSTYLE with LVS_EX_DOUBLEBUFFER.
             if (!(NativeMethods.SetWindowTheme(this.messageList.Handle, ListViewThemeName, null) > 0))
